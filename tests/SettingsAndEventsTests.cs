@@ -1,0 +1,42 @@
+using System.Collections.Specialized;
+using Telvoro.TubeBox.Contracts.Events;
+using Telvoro.TubeBox.Setting;
+using Xunit;
+
+namespace Telvoro.TubeBox.Tests
+{
+    public class SettingsAndEventsTests
+    {
+        [Fact]
+        public void SavedSettingsComeBackInANewRun()
+        {
+            var settings = AppSettings.Instance;
+            uint downloads = settings.MaxParallelDownloads;
+            settings.MaxParallelDownloads = 10;
+            settings.Language = "de-DE";
+            settings.SearchStore = new StringCollection { "cats", "dogs" };
+            settings.Save();
+
+            AppSettings read = AppSettings.Load();
+
+            Assert.Equal(10u, read.MaxParallelDownloads);
+            Assert.Equal("de-DE", read.Language);
+            Assert.Equal(new[] { "cats", "dogs" }, new[] { read.SearchStore[0], read.SearchStore[1] });
+            Assert.Equal(2, read.SearchStore.Count);
+            Assert.True(System.IO.Directory.Exists(read.MediaFolder));
+
+            settings.MaxParallelDownloads = downloads;
+            settings.Language = null;
+            settings.Save();
+        }
+
+        [Fact]
+        public void ActionEventFormsLeaveWhatTheirHandlersRead()
+        {
+            Assert.Null(new ActionEvent("GlobalMessageClose").Parameter);
+            Assert.Null(new ActionEvent("GlobalMessageClose", null).Parameter);
+            Assert.Equal(new object[] { 5 }, new ActionEvent("Downloads", 5).Parameter);
+            Assert.Equal(new object[] { 5 }, new ActionEvent("Downloads", new object[] { 5 }).Parameter);
+        }
+    }
+}
