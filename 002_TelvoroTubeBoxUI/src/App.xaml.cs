@@ -55,28 +55,21 @@ namespace Telvoro.TubeBox.UI
                     string fileName = string.Format("{0}.gz", Guid.NewGuid());
                     string fullPath = Path.Combine(errorFolder, fileName);
 
-                    using (GZipStream gzip =
-                                new GZipStream(
-                                            new MemoryStream(contentBuffer), CompressionMode.Compress))
+                    // The report is compressed into memory; closing the GZipStream writes its end, so
+                    // the bytes are taken after that.
+                    using (var zippedStream = new MemoryStream())
                     {
-                        byte[] buffer = new byte[4096];
-                        using (var unzippedStream = new MemoryStream())
+                        using (GZipStream gzip = new GZipStream(zippedStream, CompressionMode.Compress))
                         {
-                            int nRead = 0;
-                            do
-                            {
-                                nRead = gzip.Read(buffer, 0, 4096);
-                                if (nRead > 0) unzippedStream.Write(buffer, 0, nRead);
-                            }
-                            while (nRead > 0);
-                            byte[] arr = unzippedStream.ToArray();
+                            gzip.Write(contentBuffer, 0, contentBuffer.Length);
+                        }
+                        byte[] arr = zippedStream.ToArray();
 
-                            using (var fs = new FileStream(fullPath, FileMode.OpenOrCreate))
-                            {
-                                fs.Write(arr, 0, arr.Length);
-                                fs.Flush();
-                                fs.Close();
-                            }
+                        using (var fs = new FileStream(fullPath, FileMode.OpenOrCreate))
+                        {
+                            fs.Write(arr, 0, arr.Length);
+                            fs.Flush();
+                            fs.Close();
                         }
                     }
                 }

@@ -4,11 +4,9 @@ using Telvoro.TubeBox.Contracts.Types;
 using Telvoro.TubeBox.UI.Base;
 using Telvoro.TubeBox.UI.Contracts;
 using Telvoro.TubeBox.UI.Controls;
-using Telvoro.TubeBox.UI.Controls.Dialogs;
 using Telvoro.TubeBox.UI.Helper;
 using Telvoro.TubeBox.UI.Helper.Localization;
 using Telvoro.TubeBox.UI.Models;
-using Telvoro.TubeBox.UI.Resources.ResourceHelper;
 using Telvoro.TubeBox.Setting;
 using Microsoft.Win32;
 using System;
@@ -22,7 +20,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Telvoro.TubeBox.UI.Properties;
 using Microsoft.Windows.Controls;
 
 namespace Telvoro.TubeBox.UI.ViewModels
@@ -391,7 +388,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
             OpenFileDialog openFileDialog = new OpenFileDialog()
             {
                 Multiselect = true,
-                Filter = "Audio & Video Files (*.3gp,*.mp3,*.mp4,*.mpeg,*.wmv,*.ogg)|(*.3gp;*.mp3;*.mp4;*.mpeg;*.wmv;*.ogg)",
+                Filter = "Audio & Video Files (*.3gp,*.mp3,*.mp4,*.mpeg,*.wmv,*.ogg)|*.3gp;*.mp3;*.mp4;*.mpeg;*.wmv;*.ogg",
                 Title = TranslationManager.Instance.Translate("BrowseforfilestoConvert").ToString()
             };
 
@@ -446,7 +443,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
         /// </summary>
         private void BackgroundConverterWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            var convertFormats = SelectedConvertingItems.Where(x => x.IsChecked);
+            var convertFormats = SelectedConvertingItems.Where(x => x.IsChecked).ToList();
 
             if (convertFormats.Any())
             {
@@ -459,9 +456,8 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     }
                 }
 
-                // Loops while every item reads Finished, and exits at once if any item has another
-                // status.
-                while (SelectedConvertingItems.All(x => x.Status == ConverterState.Finished.ToString()))
+                // Waits until the conversions started here end.
+                while (convertFormats.Any(x => x.Status == ConverterState.Converting.ToString()))
                 {
                     Thread.Sleep(2000);
                 }

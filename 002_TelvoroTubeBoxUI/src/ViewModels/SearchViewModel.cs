@@ -347,10 +347,6 @@ namespace Telvoro.TubeBox.UI.ViewModels
             }
 
             _isSearching = true;
-            // The handler is attached on every search. StopTimer detaches it, so each search must
-            // end in StopTimer to avoid a second handler firing on the next run.
-            _timer.Elapsed += _timer_Elapsed;
-            _timer.Start();
 
             // Text containing "..." is rejected like empty text.
             if (String.IsNullOrEmpty(SearchText) || SearchText.Contains("..."))
@@ -369,6 +365,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
             // PrepareSearch cancels any running search and clears the list before the new worker
             // starts, so results from two searches don't mix.
             PrepareSearch();
+            // The handler is attached on every search. StopTimer detaches it, so each search must
+            // end in StopTimer to avoid a second handler firing on the next run.
+            _timer.Elapsed += _timer_Elapsed;
+            _timer.Start();
 
             _backgroundSearchWorker = new BackgroundWorker();
             _backgroundSearchWorker.WorkerSupportsCancellation = true;
@@ -389,6 +389,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
         {
             _isSearching = false;
             SearchDone();
+            // A search for "add URL" (SearchAndDownload) hands what it found to the Downloads queue.
+            if (_publishSearchResult)
+                _tubeBoxUiManager.Download(SearchResultItems.ToList());
+            _publishSearchResult = false;
         }
 
         private void SearchDone()

@@ -17,11 +17,12 @@ namespace Telvoro.TubeBox.UI.ViewModels
     /// cleans up the temp folder on exit.
     /// </summary>
     [Export(typeof (IShell))]
-    public class ShellViewModel : Conductor<Screen>.Collection.OneActive, IShell, IHandle<NavigationEvent>
+    public class ShellViewModel : Conductor<Screen>.Collection.OneActive, IShell, IHandle<NavigationEvent>, IHandle<ActionEvent>
     {
         private readonly IWindowManager _windowManager;
         private bool _isConvertFormatsOpen;
         private bool _isShellStarted;
+        private string _globalMessage;
         private ShellView _view;
 
         #region Temp folder cleanup
@@ -68,6 +69,27 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 _isConvertFormatsOpen = value;
                 NotifyOfPropertyChange(() => IsConvertFormatsOpen);
             }
+        }
+
+        /// <summary>
+        /// The text of the last "GlobalMessage" (an error or notice); null hides it.
+        /// </summary>
+        public string GlobalMessage
+        {
+            get { return _globalMessage; }
+            set
+            {
+                _globalMessage = value;
+                NotifyOfPropertyChange(() => GlobalMessage);
+            }
+        }
+
+        public void Handle(ActionEvent message)
+        {
+            if (message.Action == "GlobalMessage")
+                GlobalMessage = message.Parameter[0].ToString();
+            else if (message.Action == "GlobalMessageClose")
+                GlobalMessage = null;
         }
 
         public void Handle(NavigationEvent message)

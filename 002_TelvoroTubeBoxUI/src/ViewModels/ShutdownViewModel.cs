@@ -25,31 +25,26 @@ namespace Telvoro.TubeBox.UI.ViewModels
         public ShutdownViewModel()
         {
             _timer = new DispatcherTimer();
+            _timer.Tick += TimerTick;
         }
 
         private void TimerTick(object sender, EventArgs e)
         {
             var dialog = new ShutDownVerify();
 
-            // Stopping the timer on close keeps the dialog from being raised again on the next
-            // tick.
-            dialog.Closed += (s, es) =>
-            {
-                _timer.Stop();
-            };
+            // Stopped before the modal dialog opens: the dialog keeps the dispatcher running, so
+            // further ticks would stack dialogs.
+            _timer.Stop();
 
             dialog.ShowDialog();
         }
 
         public void Shutdown()
         {
-            // Guards against stacking a second Tick handler while a countdown is already running.
+            // A countdown already running is not started again.
             if (_timer.IsEnabled)
                 return;
 
-            // The handler is added on every call that gets past the guard, so a second Shutdown
-            // after the first dialog closed shows the dialog twice per tick.
-            _timer.Tick += TimerTick;
             _timer.Interval = new TimeSpan(0, 0, 1);
             _timer.Start(); 
         }

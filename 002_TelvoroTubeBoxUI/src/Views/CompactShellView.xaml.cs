@@ -196,7 +196,7 @@ namespace Telvoro.TubeBox.UI.Views
                     break;
                 case "ConvertFormatChoosed":
                     splitBtn.IsOpen = false;
-                    Download(action.Parameter);
+                    Download(action.Parameter[0]);
                     break;
             }
         }

@@ -1,0 +1,13 @@
+namespace Telvoro.TubeBox.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for ConfigurationView.xaml
+    /// </summary>
+    public partial class ConfigurationView
+    {
+        public ConfigurationView()
+        {
+            InitializeComponent();
+        }
+    }
+}
