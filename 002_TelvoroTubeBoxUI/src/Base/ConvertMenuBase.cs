@@ -38,7 +38,7 @@ namespace Telvoro.TubeBox.UI.Base
         public string ChoosedAction { get; set; }
 
         /// <summary>
-        /// "DisplayName;TargetType" of the chosen format; the format buttons' styles follow it.
+        /// "DisplayName;TargetType" of the chosen format; the buttons' font weights follow it.
         /// </summary>
         public string ChoosedConvertFormat
         {
@@ -73,13 +73,13 @@ namespace Telvoro.TubeBox.UI.Base
         /// The caption goes into CommandParameter for the click handlers; characters a WPF name
         /// can't hold (spaces, brackets) are left out of the name.
         /// </summary>
-        protected Button GetButton(object content, string caption, string name, RoutedEventHandler handler, Binding styleBinding = null)
+        protected Button GetButton(object content, string caption, string name, RoutedEventHandler handler, Binding fontWeightBinding = null)
         {
             var button = new Button { Content = content, CommandParameter = caption, Name = Regex.Replace(name, @"\W", string.Empty) };
             button.Click += handler;
-            if (styleBinding != null)
+            if (fontWeightBinding != null)
             {
-                button.SetBinding(StyleProperty, styleBinding);
+                button.SetBinding(FontWeightProperty, fontWeightBinding);
             }
             return button;
         }

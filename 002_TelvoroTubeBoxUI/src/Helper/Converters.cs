@@ -8,18 +8,14 @@ using Telvoro.TubeBox.Convert;
 namespace Telvoro.TubeBox.UI.Helper
 {
     /// <summary>
-    /// Style of a format button: ChoosedStyle when the chosen format (value, "DisplayName;TargetType")
-    /// is the button's caption (parameter), otherwise Style.
+    /// Font weight of a format button: bold when the chosen format (value, "DisplayName;TargetType")
+    /// is the button's caption (parameter).
     /// </summary>
     public class ChoosedConvertFormatConverter : IValueConverter
     {
-        public Style Style { get; set; }
-
-        public Style ChoosedStyle { get; set; }
-
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value != null && IsChoosed((string)value, parameter.ToString()) ? ChoosedStyle : Style;
+            return value != null && IsChoosed((string)value, parameter.ToString()) ? FontWeights.Bold : FontWeights.Normal;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -44,8 +40,8 @@ namespace Telvoro.TubeBox.UI.Helper
     }
 
     /// <summary>
-    /// Style of a category button: ChoosedStyle when the chosen format belongs to the category
-    /// (parameter, a TargetType), otherwise Style.
+    /// Font weight of a category button: bold when the chosen format belongs to the category
+    /// (parameter, a TargetType).
     /// </summary>
     public class ConvertFormatTargetToStyleConverter : ChoosedConvertFormatConverter
     {
