@@ -1,17 +1,18 @@
 using System.Collections.Specialized;
-using Telvoro.TubeBox.Contracts.Events;
 using Telvoro.TubeBox.Setting;
 using Xunit;
 
 namespace Telvoro.TubeBox.Tests
 {
-    public class SettingsAndEventsTests
+    public class SettingsTests
     {
         [Fact]
         public void SavedSettingsComeBackInANewRun()
         {
             var settings = AppSettings.Instance;
             uint downloads = settings.MaxParallelDownloads;
+            string language = settings.Language;
+            StringCollection searchStore = settings.SearchStore;
             settings.MaxParallelDownloads = 10;
             settings.Language = "de-DE";
             settings.SearchStore = new StringCollection { "cats", "dogs" };
@@ -26,17 +27,9 @@ namespace Telvoro.TubeBox.Tests
             Assert.True(System.IO.Directory.Exists(read.MediaFolder));
 
             settings.MaxParallelDownloads = downloads;
-            settings.Language = null;
+            settings.Language = language;
+            settings.SearchStore = searchStore;
             settings.Save();
-        }
-
-        [Fact]
-        public void ActionEventFormsLeaveWhatTheirHandlersRead()
-        {
-            Assert.Null(new ActionEvent("GlobalMessageClose").Parameter);
-            Assert.Null(new ActionEvent("GlobalMessageClose", null).Parameter);
-            Assert.Equal(new object[] { 5 }, new ActionEvent("Downloads", 5).Parameter);
-            Assert.Equal(new object[] { 5 }, new ActionEvent("Downloads", new object[] { 5 }).Parameter);
         }
     }
 }
