@@ -102,6 +102,21 @@ namespace Telvoro.TubeBox.Tests
         }
 
         [Fact]
+        public void AnMp4InTheMediaFolderConvertsToMp4BesideItself()
+        {
+            string input = Make(Path.Combine("media", "clip.mp4"), "-f lavfi -i testsrc=size=160x120:d=1 -f lavfi -i sine=d=1 -c:v mpeg4");
+            long size = new FileInfo(input).Length;
+            var item = Queue(input, Format("PSP (Mp4)"));
+
+            item.Start();
+
+            Assert.Equal(ConverterState.Finished.ToString(), Wait(item));
+            Assert.Equal(Path.Combine(_media, "clip_GameConsole.mp4"), item.FinalOutputFilePath);
+            Assert.True(File.Exists(item.FinalOutputFilePath));
+            Assert.Equal(size, new FileInfo(input).Length);
+        }
+
+        [Fact]
         public void CancelStopsARunningConversion()
         {
             // ffmpeg waits forever on a pipe nobody writes to, until it is killed.

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Threading;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using Telvoro.TubeBox.Contracts.Events;
@@ -11,6 +13,7 @@ using Telvoro.TubeBox.Contracts.Types;
 using Telvoro.TubeBox.Setting;
 using Telvoro.TubeBox.UI;
 using Telvoro.TubeBox.UI.Models;
+using Telvoro.TubeBox.UI.ViewModels;
 using Xunit;
 
 namespace Telvoro.TubeBox.Tests
@@ -74,6 +77,24 @@ namespace Telvoro.TubeBox.Tests
 
             List<DownloadItem> saved = JsonConvert.DeserializeObject<List<DownloadItem>>(AppSettings.Instance.CurrentlyDownloadList);
             Assert.Equal("nosuchvideo", saved.Single().Id);
+        }
+
+        [Fact]
+        public void WithAutoShutDownOnlyAFinishedQueueStartsTheShutdownCountdown()
+        {
+            AppSettings.Instance.AutoShutDown = true;
+            AppSettings.Instance.MaxParallelDownloads = 1;
+            DispatcherTimer countdown = (DispatcherTimer)typeof(ShutdownViewModel).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ShutdownViewModel.Instance);
+            countdown.Stop();
+
+            // The last exit saved an empty queue.
+            Restore();
+            Assert.False(countdown.IsEnabled);
+
+            Restore(Item("cat07", ""));
+            Assert.True(WaitFor(DownloadEntryState.Succeed, 1));
+            Assert.True(countdown.IsEnabled);
+            countdown.Stop();
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading;
+using Telvoro.TubeBox.Setting;
 using Telvoro.TubeBox.UI.Helper.Localization;
 using Xunit;
 
@@ -30,6 +32,28 @@ namespace Telvoro.TubeBox.Tests
             Assert.Equal(new[] { "Value", "LanguageChanged", "Value", "LanguageChanged", "Value", "LanguageChanged" }, changes);
 
             manager.CurrentLanguage = new CultureInfo("en-US");
+        }
+
+        [Fact]
+        public void WithNoStoredLanguageTheProgramStartsInEnglishWhateverTheSystemsLanguage()
+        {
+            string stored = AppSettings.Instance.Language;
+            CultureInfo system = Thread.CurrentThread.CurrentUICulture;
+            AppSettings.Instance.Language = null;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
+            try
+            {
+                var manager = new TranslationManager();
+
+                Assert.Equal("en-US", manager.CurrentLanguage.Name);
+                Assert.Equal("Back", manager.Translate("back"));
+            }
+            finally
+            {
+                AppSettings.Instance.Language = stored;
+                Thread.CurrentThread.CurrentUICulture = system;
+                TranslationManager.Instance.CurrentLanguage = TranslationManager.Instance.CurrentLanguage;
+            }
         }
     }
 }

@@ -4,7 +4,9 @@ using Caliburn.Micro;
 using Telvoro.TubeBox.LinkGrabber;
 using Telvoro.TubeBox.Setting;
 using Telvoro.TubeBox.UI.Contracts;
+using Telvoro.TubeBox.UI.Helper.Localization;
 using Telvoro.TubeBox.UI.ViewModels;
+using ResX = Telvoro.TubeBox.UI.Resources.Resources.Resources;
 
 namespace Telvoro.TubeBox.UI
 {
@@ -23,6 +25,8 @@ namespace Telvoro.TubeBox.UI
         /// </summary>
         protected override void Configure()
         {
+            // The stored language is applied before the view models read their texts.
+            ResX.Culture = TranslationManager.Instance.CurrentLanguage;
             var eventAggregator = new EventAggregator();
             _instances[typeof(IWindowManager)] = new WindowManager();
             _instances[typeof(IEventAggregator)] = eventAggregator;

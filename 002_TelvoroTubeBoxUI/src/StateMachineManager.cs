@@ -49,6 +49,11 @@ namespace Telvoro.TubeBox.UI
             List<DownloadItem> downloadItems =
                 JsonConvert.DeserializeObject<List<DownloadItem>>(AppSettings.Instance.CurrentlyDownloadList);
 
+            // An empty queue is saved as "[]": nothing restored, so the queue is not run either and
+            // no shutdown starts.
+            if (downloadItems == null || downloadItems.Count == 0)
+                return;
+
             IEnumerable<ConvertFormat> availiableFormats = ConvertFormatProvider.GetAvailiableFormats();
 
 
@@ -137,8 +142,7 @@ namespace Telvoro.TubeBox.UI
             if (AppSettings.Instance.AutoShutDown)
             {
                 // Shutdown needs both conditions: nothing downloading or converting, and no Idle
-                // model left waiting. With an empty collection both hold, so an empty queue with
-                // AutoShutDown on shuts down as well.
+                // model left waiting.
                 if (!StateMachineModels.Any(m => m.State.Equals(DownloadEntryState.Converting) || m.State.Equals(DownloadEntryState.Downloading)) && tasksToComplete == 0)
                 {
                     ShutdownViewModel.Instance.Shutdown();

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace Caliburn.Micro
 {
@@ -51,7 +52,8 @@ namespace Caliburn.Micro
     }
 
     /// <summary>
-    /// "[Event E] = [Action M($source, $eventArgs, $dataContext, 'text')]; ...": on E, calls the DataContext's M.
+    /// "[Event E] = [Action M($source, $eventArgs, $dataContext, 'text')]; ...": on E, calls M on the
+    /// first DataContext up the element tree that has it.
     /// </summary>
     public static class Message
     {
@@ -94,9 +96,15 @@ namespace Caliburn.Micro
 
             public void Execute(object sender, EventArgs e)
             {
-                object target = Source.DataContext;
-                if (target == null) return;
-                MethodInfo method = target.GetType().GetMethods().First(m => m.Name == MethodName && m.GetParameters().Length == Arguments.Length);
+                object target = null;
+                MethodInfo method = null;
+                for (DependencyObject node = Source; node != null && method == null; node = (node is Visual ? VisualTreeHelper.GetParent(node) : null) ?? LogicalTreeHelper.GetParent(node))
+                {
+                    var element = node as FrameworkElement;
+                    target = element == null ? null : element.DataContext;
+                    method = target == null ? null : target.GetType().GetMethods().FirstOrDefault(m => m.Name == MethodName && m.GetParameters().Length == Arguments.Length);
+                }
+                if (method == null) return;
                 ParameterInfo[] parameters = method.GetParameters();
                 var values = new object[Arguments.Length];
                 for (int i = 0; i < values.Length; i++)

@@ -112,7 +112,7 @@ namespace VideoSite
                 }
                 else if (path[0] == "embed")
                 {
-                    Send(response, "text/html", "<!DOCTYPE html><html><head><title>" + WebUtility.HtmlEncode(video.Title) +
+                    Send(response, "text/html", "<!DOCTYPE html><html><head><meta http-equiv=\"X-UA-Compatible\" content=\"IE=edge\"><title>" + WebUtility.HtmlEncode(video.Title) +
                         "</title></head><body style=\"margin:0\"><video src=\"/media/" + Uri.EscapeDataString(video.Id) +
                         "\" controls autoplay width=\"100%\"></video></body></html>");
                 }

@@ -32,8 +32,8 @@ namespace Telvoro.TubeBox.UI.Base
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// The action published with the chosen format; the Convert page's menu sets
-        /// "ConvertFormatChoosedForConvertOnly".
+        /// The action published with the chosen format, so that only the page or window of this
+        /// menu acts on it: each page's menu sets its own, the compact window's keeps the default.
         /// </summary>
         public string ChoosedAction { get; set; }
 

@@ -100,15 +100,19 @@ namespace Telvoro.TubeBox.UI.Models
         }
 
         /// <summary>
-        /// Converts FilePath into Format in the media folder on a background thread; Status is
-        /// Converting until the conversion ends.
+        /// Converts FilePath into Format in the media folder on a background thread, never into
+        /// FilePath itself; Status is Converting until the conversion ends.
         /// </summary>
         public void Start()
         {
             var converter = new FfmpegConverter();
             _converter = converter;
-            FinalOutputFilePath = Path.Combine(AppSettings.Instance.MediaFolder,
-                Path.GetFileNameWithoutExtension(FilePath) + "." + Format.FileExtension);
+            string output = Path.Combine(AppSettings.Instance.MediaFolder, Path.GetFileNameWithoutExtension(FilePath));
+            // ffmpeg can't write over its input: a file already in the media folder with the
+            // format's extension gets the target type added to the output's name.
+            if (string.Equals(Path.GetFullPath(output + "." + Format.FileExtension), Path.GetFullPath(FilePath), StringComparison.OrdinalIgnoreCase))
+                output += "_" + Format.TargetType;
+            FinalOutputFilePath = output + "." + Format.FileExtension;
             Status = ConverterState.Converting.ToString();
             new Thread(() => Run(converter)) { IsBackground = true }.Start();
         }

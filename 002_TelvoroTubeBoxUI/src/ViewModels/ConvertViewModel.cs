@@ -50,6 +50,8 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
         private BackgroundWorker _backgroundConverterWorker = new BackgroundWorker();
 
+        private readonly object _conversionStartLock = new object();
+
         private IEventAggregator _eventAggregator;
 
         public Visibility SpeedColumnVisibility
@@ -158,6 +160,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     AutoShutDown = AppSettings.Instance.AutoShutDown;
                 break;
 
+                case "GlobalMessage":
+                    LoadingVisibility = false;
+                break;
+
                 // Applies the last chosen format to every checked item, then starts a conversion
                 // run.
                 case "ConvertFormatChoosedForConvertOnly":
@@ -185,22 +191,36 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
         public void HandleKeyInFilter(KeyEventArgs eventargs)
         {
-
+            if (eventargs.Key == Key.Return)
+            {
+                Search();
+            }
         }
 
+        /// <summary>
+        /// Space flips the check mark of the selected rows.
+        /// </summary>
         public void HandleGridKeyInFilter(object sender, KeyEventArgs eventargs)
         {
+            if (eventargs.Key == Key.Space)
+            {
+                foreach (ConverterModel converterModel in ((System.Windows.Controls.DataGrid)sender).SelectedItems)
+                {
+                    converterModel.IsChecked = !converterModel.IsChecked;
+                }
+            }
         }
 
         public void Search()
         {
+            // On until the search answers with a message (a rejected search sends it at once).
+            LoadingVisibility = true;
             var tubeBoxUiManager = TubeBoxUIManager.Instance;
             if (tubeBoxUiManager != null)
             {
                 tubeBoxUiManager.UrlSearch(AddUrlText);
             }
             // Cleared after the search is handed off so the text box is empty for the next entry.
-            LoadingVisibility = true;
             AddUrlText = null;
         }
 
@@ -216,9 +236,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
             var selectedItems = GetCheckItems();
 
             int selectedItemIndex = 0;
+            int top = 0;
 
-            // Items are moved one at a time in list order, so with Top the last checked item
-            // processed ends up first; for checked items at 2 and 5 the result starts 5, 2.
+            // Items are moved one at a time in list order, each below the ones moved before it,
+            // so the checked items keep their order at the top.
             foreach (ConverterModel selectedConversionItem in selectedItems)
             {
                 selectedItemIndex = SelectedConvertingItems.IndexOf(selectedConversionItem);
@@ -227,8 +248,9 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 // an item no longer in the list fails this test too.
                 if (selectedItemIndex > 0 && SelectedConvertingItems.Count > 1)
                 {
-                    SelectedConvertingItems.Move(selectedItemIndex, 0);
+                    SelectedConvertingItems.Move(selectedItemIndex, top);
                 }
+                top++;
             }
         }
 
@@ -241,7 +263,8 @@ namespace Telvoro.TubeBox.UI.ViewModels
             {
                 selectedItemIndex = SelectedConvertingItems.IndexOf(selectedConversionItem);
 
-                if (selectedItemIndex > 0 && SelectedConvertingItems.Count > 1)
+                // A checked item above that couldn't move blocks this one.
+                if (selectedItemIndex > 0 && !SelectedConvertingItems[selectedItemIndex - 1].IsChecked)
                 {
                     SelectedConvertingItems.Move(selectedItemIndex, selectedItemIndex - 1);
                 }
@@ -255,13 +278,13 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
             int selectedItemIndex = 0;
 
-            foreach (ConverterModel selectedConversionItem in selectedItems)
+            // From the bottom up, so adjacent checked items move down together.
+            foreach (ConverterModel selectedConversionItem in selectedItems.Reverse())
             {
                 selectedItemIndex = SelectedConvertingItems.IndexOf(selectedConversionItem);
                 
-                // The last index is skipped; an item not in the list gives -1, which passes this
-                // test, so Move would be called with -1.
-                if (selectedItemIndex < SelectedConvertingItems.Count - 1 && SelectedConvertingItems.Count > 1)
+                // The last index is skipped, and so is an item below a checked one that couldn't move.
+                if (selectedItemIndex < SelectedConvertingItems.Count - 1 && !SelectedConvertingItems[selectedItemIndex + 1].IsChecked)
                 {
                     SelectedConvertingItems.Move(selectedItemIndex, selectedItemIndex + 1);
                 }
@@ -428,13 +451,11 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
         public void Convert()
         {
-            // Handlers are added on every call, so each later run fires DoWork and
-            // RunWorkerCompleted once per earlier call as well.
+            // Each run has its own worker, so a run started while another converts works as well.
+            _backgroundConverterWorker = new BackgroundWorker();
             _backgroundConverterWorker.DoWork += BackgroundConverterWorkerDoWork;
             _backgroundConverterWorker.RunWorkerCompleted += BackgroundConverterWorkerCompleted;
             _backgroundConverterWorker.WorkerSupportsCancellation = true;
-            // RunWorkerAsync throws InvalidOperationException if the worker is still busy from an
-            // earlier run.
             _backgroundConverterWorker.RunWorkerAsync();
         }
 
@@ -449,10 +470,11 @@ namespace Telvoro.TubeBox.UI.ViewModels
             {
                 foreach (var converterModel in convertFormats)
                 {
-                    // Only Waiting items are started; items in any other state are left untouched.
-                    if (converterModel.Status == ConverterState.Waiting.ToString())
+                    // Only Waiting items are started, each once a place among the
+                    // MaxParallelConversions is free; items in any other state are left untouched.
+                    while (!TryStartConversion(converterModel))
                     {
-                        converterModel.Start();
+                        Thread.Sleep(500);
                     }
                 }
 
@@ -461,6 +483,27 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 {
                     Thread.Sleep(2000);
                 }
+            }
+        }
+
+        /// <summary>
+        /// False while the item waits for a free place; the lock keeps two runs from starting the
+        /// same item.
+        /// </summary>
+        private bool TryStartConversion(ConverterModel converterModel)
+        {
+            lock (_conversionStartLock)
+            {
+                if (converterModel.Status != ConverterState.Waiting.ToString())
+                {
+                    return true;
+                }
+                if (SelectedConvertingItems.Count(x => x.Status == ConverterState.Converting.ToString()) >= AppSettings.Instance.MaxParallelConversions)
+                {
+                    return false;
+                }
+                converterModel.Start();
+                return true;
             }
         }
 

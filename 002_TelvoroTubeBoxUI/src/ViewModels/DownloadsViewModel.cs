@@ -165,13 +165,14 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
         public void Search()
         {
+            // The loading indicator stays on until the search answers: an added entry or a message,
+            // which a rejected search sends at once.
+            LoadingVisibility = true;
             var uiManager = TubeBoxUIManager.Instance;
             if (uiManager != null)
             {
                 uiManager.UrlSearch(AddUrlText);
             }
-            // The loading indicator stays on until a "StateMachineModelAdded" action arrives.
-            LoadingVisibility = true;
             AddUrlText = null;
         }
 
@@ -182,25 +183,28 @@ namespace Telvoro.TubeBox.UI.ViewModels
         }
 
         /// <summary>
-        /// Checked items are moved in queue order, so the last checked item ends up first.
+        /// Checked items are moved in queue order, each below the ones moved before it, so they
+        /// keep their order at the top.
         /// </summary>
         public void Top()
         {
             var selectedItems = GetCheckItems();
+            var top = 0;
 
             foreach (var item in selectedItems)
             {
                 var index = StateMachineManager.StateMachineModels.IndexOf(item);
                 if (index > 0 && StateMachineManager.StateMachineModels.Count > 1)
                 {
-                    StateMachineManager.StateMachineModels.Move(index, 0);
+                    StateMachineManager.StateMachineModels.Move(index, top);
                 }
+                top++;
             }
         }
 
         /// <summary>
-        /// Items are moved one step at a time in queue order. An item already at the top stays put,
-        /// and later items may then move past it.
+        /// Items are moved one step at a time in queue order. An item that can't move (at the top,
+        /// or below a checked item that couldn't) stays put.
         /// </summary>
         public void Up()
         {
@@ -209,7 +213,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
             foreach (var item in selectedItems)
             {
                 var index = StateMachineManager.StateMachineModels.IndexOf(item);
-                if (index > 0 && StateMachineManager.StateMachineModels.Count > 1)
+                if (index > 0 && !StateMachineManager.StateMachineModels[index - 1].IsChecked)
                 {
                     StateMachineManager.StateMachineModels.Move(index,index-1);
                 }
@@ -217,17 +221,17 @@ namespace Telvoro.TubeBox.UI.ViewModels
         }
 
         /// <summary>
-        /// Items are taken in queue order. Moving an item down can push the next checked item back
-        /// up, so adjacent checked items may swap instead of both moving down.
+        /// Items are taken from the bottom up, so adjacent checked items move down together. An
+        /// item that can't move (at the bottom, or above a checked item that couldn't) stays put.
         /// </summary>
         public void Down()
         {
             var selectedItems = GetCheckItems();
 
-            foreach (var item in selectedItems)
+            foreach (var item in selectedItems.Reverse())
             {
                 var index = StateMachineManager.StateMachineModels.IndexOf(item);
-                if (index < StateMachineManager.StateMachineModels.Count-1 && StateMachineManager.StateMachineModels.Count > 1)
+                if (index < StateMachineManager.StateMachineModels.Count-1 && !StateMachineManager.StateMachineModels[index + 1].IsChecked)
                 { 
                     StateMachineManager.StateMachineModels.Move(index,index+1);
                 }
@@ -291,8 +295,17 @@ namespace Telvoro.TubeBox.UI.ViewModels
             }
         }
 
+        /// <summary>
+        /// The built-in preview window, or the video's watch page in the default browser when the
+        /// configuration turns the built-in preview off.
+        /// </summary>
         public void  PreviewBtn(string s)
         {
+            if (!AppSettings.Instance.UseBuiltInPreview)
+            {
+                Process.Start(SelectedVideoItem.SearchResult.WatchUrl);
+                return;
+            }
             var preview = new PreviewWindow
             {
                 PreviewDescription = SelectedVideoItem.SearchResult.Description,
@@ -356,6 +369,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     AutoShutDown = AppSettings.Instance.AutoShutDown;
                     break;
 
+                case "GlobalMessage":
                 case "StateMachineModelAdded":
                     LoadingVisibility = false;
                     break;

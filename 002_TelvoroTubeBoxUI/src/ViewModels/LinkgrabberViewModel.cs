@@ -239,7 +239,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     }
                     break;
 
-                case "ConvertFormatChoosed":
+                case "ConvertFormatChoosedForLinkgrabber":
                     Convert();
                     break;
 
@@ -284,25 +284,28 @@ namespace Telvoro.TubeBox.UI.ViewModels
         }
 
         /// <summary>
-        /// Checked items are handled in list order. Each one moved to index 0 lands ahead of the
-        /// items moved before it, so a block of checked items ends up reversed at the top.
+        /// Checked items are handled in list order. Each one lands below the items moved before
+        /// it, so a block of checked items keeps its order at the top.
         /// </summary>
         public void Top()
         {
             IEnumerable<TubeBoxCustomModel> items = GetCheckItems();
+            int top = 0;
 
             foreach (var item in items)
             {
                 int index = LinkgrabberItems.IndexOf(item);
                 if (index > 0 && LinkgrabberItems.Count > 1)
                 {
-                    LinkgrabberItems.Move(index, 0);
+                    LinkgrabberItems.Move(index, top);
                 }
+                top++;
             }
         }
 
         /// <summary>
-        /// Works from the top down, one step per call; an item already at index 0 stays there.
+        /// Works from the top down, one step per call; an item at index 0, or below a checked item
+        /// that couldn't move, stays there.
         /// </summary>
         public void Up()
         {
@@ -311,7 +314,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
             foreach (var item in items)
             {
                 int index = LinkgrabberItems.IndexOf(item);
-                if (index > 0 && LinkgrabberItems.Count > 1)
+                if (index > 0 && !LinkgrabberItems[index - 1].IsChecked)
                 {
                     LinkgrabberItems.Move(index, index - 1);
                 }
@@ -319,18 +322,17 @@ namespace Telvoro.TubeBox.UI.ViewModels
         }
 
         /// <summary>
-        /// Works from the top down. With two adjacent checked items at 2 and 3 in a list of five,
-        /// the first moves to 3 and swaps with the second, which then moves back down to 3, so the
-        /// pair ends up as [.., 3, 2, 4] rather than both moving down.
+        /// Works from the bottom up, so adjacent checked items move down together; an item at the
+        /// end, or above a checked item that couldn't move, stays there.
         /// </summary>
         public void Down()
         {
             IEnumerable<TubeBoxCustomModel> items = GetCheckItems();
 
-            foreach (var item in items)
+            foreach (var item in items.Reverse())
             {
                 int index = LinkgrabberItems.IndexOf(item);
-                if (index < LinkgrabberItems.Count - 1 && LinkgrabberItems.Count > 1)
+                if (index < LinkgrabberItems.Count - 1 && !LinkgrabberItems[index + 1].IsChecked)
                 {
                     LinkgrabberItems.Move(index, index + 1);
                 }

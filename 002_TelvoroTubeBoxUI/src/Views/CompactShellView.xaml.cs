@@ -137,6 +137,7 @@ namespace Telvoro.TubeBox.UI.Views
             // Null sender and args make AlwaysOnTop apply the stored setting without toggling it.
             AlwaysOnTop(null, null);
             HideDownloadGrid();
+            ShowDownloadGrid();
         }
 
         private void LinkgrabberBoardClipboardUrlChanged(string url)
@@ -180,7 +181,8 @@ namespace Telvoro.TubeBox.UI.Views
         }
 
         /// <summary>
-        /// "StateMachineModelAdded" resets the search state and grows the window;
+        /// "StateMachineModelAdded" resets the search state, so an added model is not queued
+        /// again, and grows the window;
         /// "ConvertFormatChoosed" closes the split button menu and queues the current model with
         /// the chosen format.
         /// </summary>
@@ -189,6 +191,7 @@ namespace Telvoro.TubeBox.UI.Views
             switch (action.Action)
             {
                 case "StateMachineModelAdded":
+                    StateMachineModel = null;
                     IsBusy = false;
                     CanSearch = true;
                     VideoUrl = null;
@@ -207,6 +210,7 @@ namespace Telvoro.TubeBox.UI.Views
         /// </summary>
         private void CompactModeWindow_Closed(object sender, EventArgs e)
         {
+            IoC.Get<IEventAggregator>().Unsubscribe(this);
             if (Application.Current.MainWindow != null)
             {
                 _linkgrabberBoard.ClipboardUrlChanged -= LinkgrabberBoardClipboardUrlChanged;
@@ -261,6 +265,7 @@ namespace Telvoro.TubeBox.UI.Views
             var downloadViewModel = (DownloadsViewModel)IoC.Get<IDownloadsViewModel>();
             downloadViewModel.StateMachineManager.StateMachineModels.Add(StateMachineModel);
             IoC.Get<IEventAggregator>().Publish(new TransportEvent("StateMachineModelAdded"));
+            IoC.Get<IEventAggregator>().Publish(new ActionEvent("StateMachineModelAdded"));
             downloadViewModel.PublishItemCount();
             ShowDownloadGrid();
             IoC.Get<IEventAggregator>().Publish(new ActionEvent("GlobalMessageClose"));
@@ -293,6 +298,7 @@ namespace Telvoro.TubeBox.UI.Views
             var downloadViewModel = (DownloadsViewModel)IoC.Get<IDownloadsViewModel>();
             downloadViewModel.StateMachineManager.StateMachineModels.Add(StateMachineModel);
             IoC.Get<IEventAggregator>().Publish(new TransportEvent("StateMachineModelAdded"));
+            IoC.Get<IEventAggregator>().Publish(new ActionEvent("StateMachineModelAdded"));
             downloadViewModel.PublishItemCount();
             ShowDownloadGrid();
             IoC.Get<IEventAggregator>().Publish(new ActionEvent("GlobalMessageClose"));

@@ -7,7 +7,7 @@ namespace Telvoro.TubeBox.UI.Helper.Localization
 {
     /// <summary>
     /// Holds the program's language and translates resource keys into it. Starts with the stored
-    /// language, or the system's when none is stored.
+    /// language, or en-US (the configuration's fallback) when none is stored.
     /// </summary>
     public class TranslationManager
     {
@@ -23,7 +23,7 @@ namespace Telvoro.TubeBox.UI.Helper.Localization
         public TranslationManager()
         {
             CurrentLanguage = string.IsNullOrEmpty(AppSettings.Instance.Language)
-                                  ? CultureInfo.CurrentUICulture
+                                  ? new CultureInfo("en-US")
                                   : new CultureInfo(AppSettings.Instance.Language);
         }
 
