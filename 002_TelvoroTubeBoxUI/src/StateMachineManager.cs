@@ -99,7 +99,7 @@ namespace Telvoro.TubeBox.UI
                         EmbedUrl = stateMachineModel.SearchResult.EmbedUrl,
                         ConverterName = stateMachineModel.ConvertFormat != null ? stateMachineModel.ConvertFormat.DisplayName : string.Empty,
                         WatchUrl = stateMachineModel.SearchResult.WatchUrl,
-                        ProviderName = stateMachineModel.SearchResult.Provider.DisplayName
+                        ProviderName = stateMachineModel.SearchResult.Provider != null ? stateMachineModel.SearchResult.Provider.DisplayName : string.Empty
                     }).ToList();
 
             string json = JsonConvert.SerializeObject(downloadItems);

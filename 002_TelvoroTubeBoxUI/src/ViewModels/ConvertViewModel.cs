@@ -456,15 +456,16 @@ namespace Telvoro.TubeBox.UI.ViewModels
             _backgroundConverterWorker.DoWork += BackgroundConverterWorkerDoWork;
             _backgroundConverterWorker.RunWorkerCompleted += BackgroundConverterWorkerCompleted;
             _backgroundConverterWorker.WorkerSupportsCancellation = true;
-            _backgroundConverterWorker.RunWorkerAsync();
+            _backgroundConverterWorker.RunWorkerAsync(SelectedConvertingItems.Where(x => x.IsChecked).ToList());
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread and reads the UI-bound collection from there.
+        /// Runs on a thread-pool thread over the checked items taken when the run started; the
+        /// UI-bound collection is only read on the UI thread.
         /// </summary>
         private void BackgroundConverterWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            var convertFormats = SelectedConvertingItems.Where(x => x.IsChecked).ToList();
+            var convertFormats = (List<ConverterModel>)e.Argument;
 
             if (convertFormats.Any())
             {
@@ -472,7 +473,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 {
                     // Only Waiting items are started, each once a place among the
                     // MaxParallelConversions is free; items in any other state are left untouched.
-                    while (!TryStartConversion(converterModel))
+                    while (!(bool)DispatcherObject.Invoke(new Func<bool>(() => TryStartConversion(converterModel))))
                     {
                         Thread.Sleep(500);
                     }

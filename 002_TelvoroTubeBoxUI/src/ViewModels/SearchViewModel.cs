@@ -90,10 +90,12 @@ namespace Telvoro.TubeBox.UI.ViewModels
                                                                                           var customModel = new TubeBoxCustomModel {SearchResult = result};
                                                                                           // A page reloaded by paging gets new model objects,
                                                                                           // so the check mark is restored by matching the ID
-                                                                                          // against items checked on other pages.
+                                                                                          // against items checked on other pages; from then on
+                                                                                          // the shown item's own check mark counts.
                                                                                           if (_checkedItemsOnOtherPages.Select(result1 => result1.SearchResult.ID).Contains(result.ID))
                                                                                           {
                                                                                               customModel.IsChecked = true;
+                                                                                              _checkedItemsOnOtherPages.RemoveAll(result1 => result1.SearchResult.ID == result.ID);
                                                                                           }
                                                                                           SearchResultItems.Add(customModel);
                                                                                       }
@@ -199,13 +201,14 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 NotifyOfPropertyChange(() => SelectedProvider);
 
                 // Switching to a provider that can't search 3D or HD clears that filter, so the
-                // request never asks for an unsupported option.
-                if (!value.CanSearch3D)
+                // request never asks for an unsupported option. The selection is null while the
+                // "search in all" entry is rebuilt on a language change.
+                if (value != null && !value.CanSearch3D)
                 {
                     Is3DChecked = false;
                 }
 
-                if (!value.CanSearchHD)
+                if (value != null && !value.CanSearchHD)
                 {
                     IsHDChecked = false;
                 }
@@ -387,6 +390,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
         private void BackgroundSearchWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A search cancelled by a newer one ends after that one started: the newer search's
+            // results and its "add URL" hand-on are left to its own worker.
+            if (sender != _backgroundSearchWorker)
+                return;
             _isSearching = false;
             SearchDone();
             // A search for "add URL" (SearchAndDownload) hands what it found to the Downloads queue.
