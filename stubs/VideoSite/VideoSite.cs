@@ -1,5 +1,5 @@
 // Stand-in for the video site that the program searches and downloads from (the provider
-// "YouTube" in 003_TelvoroTubeBox/src/Search talks to it), which can't be reached here.
+// "YouTube" in Telvoro.TubeBox/src/Search talks to it), which can't be reached here.
 // A small HTTP server on 127.0.0.1 over a folder of media files:
 //   GET /search?q=words&page=1&hd=true&3d=true  JSON array of the videos whose title or description
 //                                               holds every word, 20 a page, HD/3D filters
