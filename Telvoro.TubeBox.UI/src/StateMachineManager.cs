@@ -58,14 +58,14 @@ namespace Telvoro.TubeBox.UI
 
 
             var board = new SearchBoard(new ProviderSearchFactory());
-            IEnumerable<IProvider> provider = board.GetAvailiableProviders();
+            IEnumerable<IProvider> providers = board.GetAvailiableProviders();
 
             // get the corresponding provider
             foreach (DownloadItem downloadItem in downloadItems)
             {
                 // The provider is matched by display name; if none matches, FirstOrDefault passes
                 // null to the SearchResult.
-                var searchResult = new Telvoro.TubeBox.Contracts.Types.SearchResult(provider.FirstOrDefault(c => c.DisplayName == downloadItem.ProviderName))
+                var searchResult = new Telvoro.TubeBox.Contracts.Types.SearchResult(providers.FirstOrDefault(c => c.DisplayName == downloadItem.ProviderName))
                                        {   
                                            Title = downloadItem.Title, 
                                            ID = downloadItem.Id, 

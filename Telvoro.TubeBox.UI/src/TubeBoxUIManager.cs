@@ -121,10 +121,10 @@ namespace Telvoro.TubeBox.UI
             var items = (List<TubeBoxCustomModel>) transportEvent.TransportedObjects;
 
             // *** remove the checked items
-            List<TubeBoxCustomModel> listGridOrder = items.Where(c => c.IsChecked).ToList();
+            List<TubeBoxCustomModel> checkedItems = items.Where(c => c.IsChecked).ToList();
             // Checked items are removed from the list that was sent, so the caller's selection
             // holds only the unchecked items afterwards.
-            foreach (TubeBoxCustomModel item in listGridOrder)
+            foreach (TubeBoxCustomModel item in checkedItems)
                 items.Remove(item);
 
             // *** unchecked all items

@@ -63,26 +63,26 @@ namespace Telvoro.TubeBox.UI.Controls
             }
         }
 
-        private ObservableCollection<Button> _tabletConsoleMenuItems = new ObservableCollection<Button>();
+        private ObservableCollection<Button> _tabletMenuItems = new ObservableCollection<Button>();
 
         public ObservableCollection<Button> TabletMenuItems
         {
-            get { return _tabletConsoleMenuItems; }
+            get { return _tabletMenuItems; }
             set
             {
-                _tabletConsoleMenuItems = value;
+                _tabletMenuItems = value;
                 OnPropertyChanged("TabletMenuItems");
             }
         }
 
-        private ObservableCollection<Button> _audioConsoleMenuItems = new ObservableCollection<Button>();
+        private ObservableCollection<Button> _audioMenuItems = new ObservableCollection<Button>();
 
         public ObservableCollection<Button> AudioMenuItems
         {
-            get { return _audioConsoleMenuItems; }
+            get { return _audioMenuItems; }
             set
             {
-                _audioConsoleMenuItems = value;
+                _audioMenuItems = value;
                 OnPropertyChanged("AudioMenuItems");
             }
         }
@@ -166,7 +166,7 @@ namespace Telvoro.TubeBox.UI.Controls
             AudioMenuItems.Add(GetBackButton("audioBack"));
             // Handed over only after every list is filled, so the base class gets a fully built
             // presenter.
-            TransitionPresenter = presenter1;
+            TransitionPresenter = presenter;
         }
 
         private Button GetBackButton(string name)

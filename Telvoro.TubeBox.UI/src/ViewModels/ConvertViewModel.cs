@@ -465,11 +465,11 @@ namespace Telvoro.TubeBox.UI.ViewModels
         /// </summary>
         private void BackgroundConverterWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            var convertFormats = (List<ConverterModel>)e.Argument;
+            var converterModels = (List<ConverterModel>)e.Argument;
 
-            if (convertFormats.Any())
+            if (converterModels.Any())
             {
-                foreach (var converterModel in convertFormats)
+                foreach (var converterModel in converterModels)
                 {
                     // Only Waiting items are started, each once a place among the
                     // MaxParallelConversions is free; items in any other state are left untouched.
@@ -480,7 +480,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 }
 
                 // Waits until the conversions started here end.
-                while (convertFormats.Any(x => x.Status == ConverterState.Converting.ToString()))
+                while (converterModels.Any(x => x.Status == ConverterState.Converting.ToString()))
                 {
                     Thread.Sleep(2000);
                 }

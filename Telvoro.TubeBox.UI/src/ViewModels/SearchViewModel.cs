@@ -43,7 +43,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
         private bool _isSearching;
         private int _searchResultItemsCount;
         private bool _hasSuggestions;
-        private int _selectedItem;
+        private int _selectedSuggestionIndex;
         private bool _isInSuggestionMode;
         private ObservableCollection<string> _searchSuggestions;
         private CheckBox _cb = new CheckBox();
@@ -92,10 +92,10 @@ namespace Telvoro.TubeBox.UI.ViewModels
                                                                                           // so the check mark is restored by matching the ID
                                                                                           // against items checked on other pages; from then on
                                                                                           // the shown item's own check mark counts.
-                                                                                          if (_checkedItemsOnOtherPages.Select(result1 => result1.SearchResult.ID).Contains(result.ID))
+                                                                                          if (_checkedItemsOnOtherPages.Select(checkedItem => checkedItem.SearchResult.ID).Contains(result.ID))
                                                                                           {
                                                                                               customModel.IsChecked = true;
-                                                                                              _checkedItemsOnOtherPages.RemoveAll(result1 => result1.SearchResult.ID == result.ID);
+                                                                                              _checkedItemsOnOtherPages.RemoveAll(checkedItem => checkedItem.SearchResult.ID == result.ID);
                                                                                           }
                                                                                           SearchResultItems.Add(customModel);
                                                                                       }
@@ -588,19 +588,19 @@ namespace Telvoro.TubeBox.UI.ViewModels
             _hasSuggestions = false;
             _view.SelectList.Visibility = Visibility.Collapsed;
 
-            var TextEntered = e.Source as TextBox;
-            if (TextEntered == null)
+            var textEntered = e.Source as TextBox;
+            if (textEntered == null)
             {
                 return;
             }
 
-            if (String.IsNullOrEmpty(TextEntered.Text))
+            if (String.IsNullOrEmpty(textEntered.Text))
             {
                 return;
             }
             // Kept so Loaded can put the text back into a newly created view.
-            _shadowSearchText = TextEntered.Text;
-            SearchText = TextEntered.Text;
+            _shadowSearchText = textEntered.Text;
+            SearchText = textEntered.Text;
 
             IEnumerable<string> result = MicroSearchEngine.Search(_searchText, AppSettings.Instance.SearchStore);
             if (result.Any())
@@ -632,14 +632,14 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 return;
             }
             // At or before the first suggestion, Up stays on item 0.
-            if (_selectedItem <= 0)
+            if (_selectedSuggestionIndex <= 0)
             {
                 _view.SelectList.SelectedItem = _view.SelectList.Items[0];
-                _selectedItem = 0;
+                _selectedSuggestionIndex = 0;
                 return;
             }
-            _selectedItem--;
-            _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedItem];
+            _selectedSuggestionIndex--;
+            _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedSuggestionIndex];
         }
 
         private void SelectNextSuggestion()
@@ -655,33 +655,33 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 if (_view.SelectList.Items.Count > 0)
                 {
                     _view.SelectList.SelectedItem = _view.SelectList.Items[0];
-                    _selectedItem = 0;
+                    _selectedSuggestionIndex = 0;
                 }
 
                 return;
             }
 
             // Moving from item 0 to item 1 only selects it when the list has at least two items.
-            if (_selectedItem == 0)
+            if (_selectedSuggestionIndex == 0)
             {
-                _selectedItem = 1;
-                if (_view.SelectList.Items.Count >= _selectedItem + 1)
+                _selectedSuggestionIndex = 1;
+                if (_view.SelectList.Items.Count >= _selectedSuggestionIndex + 1)
                 {
-                    _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedItem];
+                    _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedSuggestionIndex];
                 }
                 return;
             }
 
             // At the last suggestion, Down stays there.
-            if (_selectedItem >= _view.SelectList.Items.Count - 1)
+            if (_selectedSuggestionIndex >= _view.SelectList.Items.Count - 1)
             {
                 _view.SelectList.SelectedItem = _view.SelectList.Items[_view.SelectList.Items.Count - 1];
-                _selectedItem = _view.SelectList.Items.Count - 1;
+                _selectedSuggestionIndex = _view.SelectList.Items.Count - 1;
                 return;
             }
 
-            _selectedItem++;
-            _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedItem];
+            _selectedSuggestionIndex++;
+            _view.SelectList.SelectedItem = _view.SelectList.Items[_selectedSuggestionIndex];
         }
 
         public void Convert()

@@ -158,9 +158,9 @@ namespace Telvoro.TubeBox.UI.Views
                 return;
             }
 
-            foreach (var searchResult in searchResults.Select(searchResult => new StateMachineModel(searchResult, TubeBoxHelper.GetConvertFormatByString(AppSettings.Instance.LastChoosedConvertFormat))))
+            foreach (var model in searchResults.Select(searchResult => new StateMachineModel(searchResult, TubeBoxHelper.GetConvertFormatByString(AppSettings.Instance.LastChoosedConvertFormat))))
             {
-                StateMachineModel = searchResult;
+                StateMachineModel = model;
                 SearchComplete(false);
             }
         }
