@@ -65,7 +65,7 @@ namespace Telvoro.TubeBox.UI
             {
                 // The provider is matched by display name; if none matches, FirstOrDefault passes
                 // null to the SearchResult.
-                var searchResult = new Telvoro.TubeBox.Contracts.Types.SearchResult(providers.FirstOrDefault(c => c.DisplayName == downloadItem.ProviderName))
+                var searchResult = new SearchResult(providers.FirstOrDefault(c => c.DisplayName == downloadItem.ProviderName))
                                        {   
                                            Title = downloadItem.Title, 
                                            ID = downloadItem.Id, 

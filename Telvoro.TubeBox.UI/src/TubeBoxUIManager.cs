@@ -71,8 +71,8 @@ namespace Telvoro.TubeBox.UI
         {
             // *** is necessary to avoid creating a new downloader (countdown)
             // *** because state ist nothing, but reached countdown so its started directly
-            selectedItems.ToList().ForEach(c => c.State = DownloadEntryState.Idle);
-            selectedItems.ToList().ForEach(c => c.ConvertFormat = null);
+            selectedItems.ForEach(c => c.State = DownloadEntryState.Idle);
+            selectedItems.ForEach(c => c.ConvertFormat = null);
 
             PublishEvent(new TransportEvent("Downloads", selectedItems));
         }
@@ -81,8 +81,8 @@ namespace Telvoro.TubeBox.UI
         {
             // *** is necessary to avoid creating a new downloader (countdown)
             // *** because state ist nothing, but reached countdown so its started directly
-            selectedItems.ToList().ForEach(c => c.State = DownloadEntryState.SelectedForConvertOnly);
-            selectedItems.ToList().ForEach(c => c.ConvertFormat = null);
+            selectedItems.ForEach(c => c.State = DownloadEntryState.SelectedForConvertOnly);
+            selectedItems.ForEach(c => c.ConvertFormat = null);
 
             PublishEvent(new TransportEvent("Convert", selectedItems));
         }
@@ -95,8 +95,8 @@ namespace Telvoro.TubeBox.UI
                 {
                     // *** is necessary to avoid creating a new downloader (countdown)
                     // *** because state ist nothing, but reached countdown so its started directly
-                    selectedItems.ToList().ForEach(c => c.State = DownloadEntryState.Idle);
-                    selectedItems.ToList().ForEach(c => c.ConvertFormat = null);
+                    selectedItems.ForEach(c => c.State = DownloadEntryState.Idle);
+                    selectedItems.ForEach(c => c.ConvertFormat = null);
 
                     PublishEvent(new TransportEvent("Downloads", selectedItems));
                 };

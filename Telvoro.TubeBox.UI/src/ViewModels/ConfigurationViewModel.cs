@@ -399,7 +399,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
             }
             // The translation language changes at once, but the new tag is only assigned here and
             // is not saved. It reaches disk only when some later Save call on the settings runs.
-            TranslationManager.Instance.CurrentLanguage = new System.Globalization.CultureInfo(changedLanguage);
+            TranslationManager.Instance.CurrentLanguage = new CultureInfo(changedLanguage);
             AppSettings.Instance.Language = changedLanguage;
         }
 

@@ -356,7 +356,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     if (File.Exists(SelectedConversionItem.FinalOutputFilePath))
                     {
 
-                        System.Diagnostics.Process.Start(SelectedConversionItem.FinalOutputFilePath);
+                        Process.Start(SelectedConversionItem.FinalOutputFilePath);
                     }
                 }
             }
@@ -417,8 +417,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
 
             bool? result = openFileDialog.ShowDialog();
 
-            // True only when the dialog returned true; null or false fall through.
-            if (result ?? (result.HasValue && result.Value))
+            if (result == true)
             {
                 string[] openedFiles = openFileDialog.FileNames;
 

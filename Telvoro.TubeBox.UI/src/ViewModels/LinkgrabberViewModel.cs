@@ -112,14 +112,12 @@ namespace Telvoro.TubeBox.UI.ViewModels
         {
             foreach (SearchResult sr in searchResults)
             {
-                System.Action action = null;
                 var item = new TubeBoxCustomModel { SearchResult = sr };
 
                 if (Thread.CurrentThread != DispatcherObject.Thread)
                 {
                     DispatcherObject.Dispatcher.Invoke(
-                        action ??
-                        (action = new System.Action(() =>
+                        new System.Action(() =>
                         {
                             // Skips links whose ID is already listed, so the same link copied
                             // twice shows once.
@@ -132,7 +130,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                             // was a duplicate.
                             var flasher = new FlashWindowService(Application.Current);
                             flasher.FlashApplicationWindow();
-                        })));
+                        }));
                 }
             }
             // Runs on the calling thread after the synchronous Invoke calls, so the published

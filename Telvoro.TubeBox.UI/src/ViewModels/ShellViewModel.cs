@@ -99,8 +99,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                 case "Search":
                     // Pages are resolved through their interfaces and cast to concrete types, so
                     // each registered export must be that concrete view model or the cast throws.
-                    var model = (SearchViewModel) IoC.Get<ISearchViewModel>();
-                    ActivateItem(model);
+                    ActivateItem((SearchViewModel) IoC.Get<ISearchViewModel>());
                     break;
 
                 case "Convert":
@@ -108,8 +107,7 @@ namespace Telvoro.TubeBox.UI.ViewModels
                     break;
 
                 case "Linkgrabber":
-                    var linkgrabberViewModel = (LinkgrabberViewModel) IoC.Get<ILinkgrabberViewModel>();
-                    ActivateItem(linkgrabberViewModel);
+                    ActivateItem((LinkgrabberViewModel) IoC.Get<ILinkgrabberViewModel>());
                     break;
 
                 case "Downloads":
